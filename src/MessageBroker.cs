@@ -128,10 +128,14 @@ public class MessageBroker : IMessageBus
                                  ?? throw new InvalidOperationException();
         _commandHandlers = _commandHandlers.AddFirst((channel, command => command.GetType().Namespace?.StartsWith(boundedContextName) ?? false));
         _eventHandlers = _eventHandlers.AddFirst((channel, endPoint.CanHandle));
-        // Disposing completes the end point's queue so its loop can end. The tuples stay in both
-        // handler lists, so the broker can still choose this channel and the write would then
-        // fail.
-        return new DisposableObject(() => channel.Writer.Complete());
+        // Disposing removes the end point from both handler lists, then completes its queue so
+        // its loop can end.
+        return new DisposableObject(() =>
+        {
+            _commandHandlers = _commandHandlers.Filter(tuple => tuple.Channel != channel);
+            _eventHandlers = _eventHandlers.Filter(tuple => tuple.Channel != channel);
+            channel.Writer.Complete();
+        });
     }
 
     /// <summary>Sends a message.</summary>

@@ -87,6 +87,31 @@ public class MessageBrokerTests
     }
 
     [Fact]
+    public async Task Disposing_a_registration_hands_its_context_to_the_older_end_point_then_to_dead_letters()
+    {
+        var broker = new MessageBroker();
+        var letters = new List<Message>();
+        broker.RegisterDeadLetterChannel(message =>
+        {
+            letters.Add(message);
+            return Task.CompletedTask;
+        });
+        var older = new OrderEndPoint();
+        var olderRegistration = broker.RegisterHandler(older);
+        broker.RegisterHandler(new OrderEndPoint()).Dispose();
+        var first = new PlaceOrder();
+        var second = new PlaceOrder();
+
+        await broker.Send(first);
+        Assert.Same(first, await older.Next());
+        olderRegistration.Dispose();
+        await broker.Send(second);
+        await broker.Complete();
+
+        Assert.Same(second, Assert.Single(letters));
+    }
+
+    [Fact]
     public void RegisterHandler_rejects_an_end_point_in_the_global_namespace()
         => Assert.Throws<InvalidOperationException>(() => new MessageBroker().RegisterHandler(new GlobalEndPoint()));
 

@@ -22,6 +22,10 @@ public sealed class FList<T> : IEnumerable<T>
     /// <summary>Returns a new list with the item first and this list after it.</summary>
     public FList<T> AddFirst(T item) => new(item, this);
 
+    /// <summary>Returns a new list of the items that match the predicate, in the same order.</summary>
+    public FList<T> Filter(Func<T, bool> predicate)
+        => this.Where(predicate).Reverse().Aggregate(Empty, (list, item) => list.AddFirst(item));
+
     /// <summary>Runs the action on each item in order, awaiting each before the next.</summary>
     public async Task ForEach(Func<T, Task> action)
     {
