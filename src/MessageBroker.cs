@@ -122,11 +122,11 @@ public class MessageBroker : IMessageBus
             }
         });
         // The bounded context is the first namespace segment, e.g. "Sales.Orders.Handler" gives
-        // "Sales". Commands whose namespace starts with "Sales" are routed here; this is a prefix
-        // test, so "SalesReports" also matches.
+        // "Sales". Commands whose namespace's first segment is "Sales" are routed here, so
+        // "SalesReports" does not match.
         var boundedContextName = endPoint.GetType().Namespace?.Split('.').First()
                                  ?? throw new InvalidOperationException();
-        _commandHandlers = _commandHandlers.AddFirst((channel, command => command.GetType().Namespace?.StartsWith(boundedContextName) ?? false));
+        _commandHandlers = _commandHandlers.AddFirst((channel, command => command.GetType().Namespace?.Split('.').First() == boundedContextName));
         _eventHandlers = _eventHandlers.AddFirst((channel, endPoint.CanHandle));
         // Disposing removes the end point from both handler lists, then completes its queue so
         // its loop can end.

@@ -30,6 +30,20 @@ public class MessageBrokerTests
     }
 
     [Fact]
+    public async Task Command_is_not_routed_to_a_context_whose_name_is_its_prefix()
+    {
+        var broker = new MessageBroker();
+        var reports = new ReportEndPoint();
+        broker.RegisterHandler(reports);
+        broker.RegisterHandler(new OrderEndPoint());
+        var report = new RunReport();
+
+        await broker.Send(report);
+
+        Assert.Same(report, await reports.Next());
+    }
+
+    [Fact]
     public async Task Event_reaches_every_end_point_that_handles_it()
     {
         var broker = new MessageBroker();
