@@ -45,7 +45,7 @@ public class MessageBroker : IMessageBus
                         // registered one. With no match the command goes to the dead-letter
                         // channel if one exists.
                         await _commandHandlers.FirstOrDefault(tuple => tuple.Predicate(command))
-                            .Item1
+                            .Channel
                             .AsOption()
                             .Match(
                                 async channel => await channel.Writer.WriteAsync(message).ConfigureAwait(false),
