@@ -46,33 +46,23 @@ public sealed class ReturnAddress : IReturnAddress
                     continue;
                 }
 
-                int exitCode;
                 try
                 {
                     // The write fails with ChannelClosedException once the handler has been
                     // disposed, e.g. a second reply to a single-use channel.
                     await handler.Writer.WriteAsync(message);
-                    exitCode = 0;
                 }
                 catch (ChannelClosedException)
                 {
-                    exitCode = 1;
+                    await errorHandle(new MessageQueueCompletedException(string.Format(Properties.Resources.MessageQueueWasClosed, message)));
+                    continue;
                 }
 
-                switch (exitCode)
+                // A single-use channel's handler queue is closed after its first reply, so that
+                // reply is the last one handled.
+                if (genericMessageChannel.IsAutoCompleted())
                 {
-                    case 1:
-                        await errorHandle(new MessageQueueCompletedException(string.Format(Properties.Resources.MessageQueueWasClosed, message)));
-                        continue;
-
-                    default:
-                        // A single-use channel's handler queue is closed after its first reply, so
-                        // that reply is the last one handled.
-                        if (genericMessageChannel.IsAutoCompleted())
-                        {
-                            handler.Dispose();
-                        }
-                        continue;
+                    handler.Dispose();
                 }
             }
         });
