@@ -36,11 +36,11 @@ public sealed class ReturnAddress : IReturnAddress
         {
             await foreach (var returnMessage in _channel.Reader.ReadAllAsync())
             {
-                var genericMessageChannel = returnMessage.Channel;
+                var messageChannel = returnMessage.Channel;
                 var message = returnMessage.InternalMessage;
                 // Happens when the channel is not registered with this return address, such as one
                 // already collected.
-                if (!_handles.TryGetValue(genericMessageChannel, out var handler))
+                if (!_handles.TryGetValue(messageChannel, out var handler))
                 {
                     await errorHandle(new InvalidOperationException());
                     continue;
@@ -60,7 +60,7 @@ public sealed class ReturnAddress : IReturnAddress
 
                 // A single-use channel's handler queue is closed after its first reply, so that
                 // reply is the last one handled.
-                if (genericMessageChannel.IsAutoCompleted())
+                if (messageChannel.IsAutoCompleted())
                 {
                     handler.Dispose();
                 }
@@ -130,13 +130,13 @@ public sealed class ReturnAddress : IReturnAddress
         _channel.Writer.Complete();
         await _runner;
         // A snapshot array is taken so Dispose and the later wait act on the same set of handlers.
-        var arr = _handles.Select(item => item.Value).ToArray();
-        foreach (var item in arr)
+        var handlers = _handles.Select(item => item.Value).ToArray();
+        foreach (var item in handlers)
         {
             item.Dispose();
         }
 
-        await Task.WhenAll(arr.Select(item => item.Completion));
+        await Task.WhenAll(handlers.Select(item => item.Completion));
     }
 
     private void RegisterMessageChannel<TMessage>(MessageChannel messageChannel, Func<TMessage, Task> handle)
