@@ -84,12 +84,25 @@ public class MessageBroker : IMessageBus
         var channel = Channel.CreateUnbounded<Message>(
             new UnboundedChannelOptions { SingleReader = true, SingleWriter = true });
         // The handler runs on its own task, so a slow dead-letter handler does not hold up
-        // dispatch.
+        // dispatch. A handler that throws does not end the loop; Complete reports its exceptions.
         _deadLetterTask = Task.Run(async () =>
         {
+            var errors = new List<Exception>();
             await foreach (var message in channel.Reader.ReadAllAsync().ConfigureAwait(false))
             {
-                await deadLetterChannel(message).ConfigureAwait(false);
+                try
+                {
+                    await deadLetterChannel(message).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    errors.Add(ex);
+                }
+            }
+
+            if (errors.Count > 0)
+            {
+                throw new AggregateException(errors);
             }
         });
         _defaultDeadLetterChannelRegistration = channel;

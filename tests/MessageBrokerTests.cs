@@ -86,6 +86,25 @@ public class MessageBrokerTests
     }
 
     [Fact]
+    public async Task Dead_letters_after_one_whose_handler_throws_are_handled_and_Complete_reports_the_throw()
+    {
+        var broker = new MessageBroker();
+        var letters = new List<Message>();
+        broker.RegisterDeadLetterChannel(message =>
+        {
+            letters.Add(message);
+            return letters.Count == 1 ? throw new InvalidOperationException() : Task.CompletedTask;
+        });
+        var note = new Note();
+
+        await broker.Send(new Unrouted());
+        await broker.Send(note);
+
+        await Assert.ThrowsAnyAsync<Exception>(broker.Complete);
+        Assert.Same(note, letters[^1]);
+    }
+
+    [Fact]
     public async Task Unroutable_messages_are_dropped_without_a_dead_letter_channel()
     {
         var broker = new MessageBroker();
