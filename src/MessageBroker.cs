@@ -167,7 +167,8 @@ public class MessageBroker : IMessageBus
         // The dead-letter channel is completed only after dispatch has drained, so no late message
         // is written to a closed channel.
         _ = await _completed.ContinueWith(_ => _defaultDeadLetterChannelRegistration.Tap(ch => ch.Writer.TryComplete()));
-        // Waits for the dead-letter handler to process everything that was queued.
-        await _deadLetterTask.GetOrElse(Task.CompletedTask);
+        // Waits for the dead-letter handler to process everything that was queued, and reports a
+        // fault of the dispatch loop, which the continuation above does not.
+        await Task.WhenAll(_completed, _deadLetterTask.GetOrElse(Task.CompletedTask));
     }
 }
