@@ -79,13 +79,15 @@ public class MessageBroker : IMessageBus
     /// <param name="deadLetterChannel">Defines the handler for the dead letter channel. Add a throw / logging mechanism.</param>
     public void RegisterDeadLetterChannel(Func<Message, Task> deadLetterChannel)
     {
-        // Calling this again replaces the channel and task; the earlier dead-letter loop is not
-        // completed here.
+        // Calling this again replaces the channel and task; the earlier channel is completed when
+        // this loop ends, after dispatch has drained, and Complete waits for both loops.
+        var earlierChannel = _defaultDeadLetterChannelRegistration;
+        var earlierTask = _deadLetterTask.GetOrElse(Task.CompletedTask);
         var channel = Channel.CreateUnbounded<Message>(
             new UnboundedChannelOptions { SingleReader = true, SingleWriter = true });
         // The handler runs on its own task, so a slow dead-letter handler does not hold up
         // dispatch. A handler that throws does not end the loop; Complete reports its exceptions.
-        _deadLetterTask = Task.Run(async () =>
+        _deadLetterTask = Task.WhenAll(earlierTask, Task.Run(async () =>
         {
             var errors = new List<Exception>();
             await foreach (var message in channel.Reader.ReadAllAsync().ConfigureAwait(false))
@@ -100,11 +102,12 @@ public class MessageBroker : IMessageBus
                 }
             }
 
+            _ = earlierChannel.Tap(ch => ch.Writer.TryComplete());
             if (errors.Count > 0)
             {
                 throw new AggregateException(errors);
             }
-        });
+        }));
         _defaultDeadLetterChannelRegistration = channel;
     }
 
